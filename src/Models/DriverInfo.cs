@@ -4,6 +4,12 @@ using System.ComponentModel;
 namespace DriverPro.Models
 {
     // ============================================================
+    // DRIVER STATUS
+    // ============================================================
+
+    public enum DriverStatus { UpToDate, UpdateAvailable, Missing, Corrupted, Unknown }
+
+    // ============================================================
     // DRIVER INFO MODEL
     // ============================================================
 

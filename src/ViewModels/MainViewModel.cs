@@ -286,13 +286,14 @@ namespace DriverPro.ViewModels
         private async Task RestoreAsync()
         {
             if (!NeedsPro("restore drivers")) return;
-            if (SelectedBackup == null) { StatusBarText = "Select a backup to restore."; return; }
+            var backup = SelectedBackup;
+            if (backup == null) { StatusBarText = "Select a backup to restore."; return; }
             IsRestoring = true; RestoreProgress = 0;
-            // The selected backup is passed in before awaiting; if SelectedBackup changes
-            // meanwhile, the message below names the new selection.
-            await _bak.RestoreAsync(SelectedBackup, new Progress<int>(p => RestoreProgress = p));
+            // The backup is held before awaiting, so the message below names the one restored even
+            // if SelectedBackup changes meanwhile.
+            await _bak.RestoreAsync(backup, new Progress<int>(p => RestoreProgress = p));
             IsRestoring = false;
-            StatusBarText = $"✓ Restore complete: {SelectedBackup.BackupName}";
+            StatusBarText = $"✓ Restore complete: {backup.BackupName}";
         }
 
         private async Task DeleteBackupAsync()
@@ -324,7 +325,7 @@ namespace DriverPro.ViewModels
 
         private void OpenUpgradePage(object? _)
         {
-            Process.Start(new ProcessStartInfo("https://shop.example/shop/") { UseShellExecute = true });
+            Process.Start(new ProcessStartInfo(LicenseService.UpgradeUrl) { UseShellExecute = true });
         }
 
         private void Deactivate(object? _)
