@@ -23,6 +23,7 @@ namespace DriverPro.Tests
                 new() { DeviceName = "Realtek Audio", DeviceClass = "Audio", Manufacturer = "Realtek", CurrentVersion = "6.0" },
             };
 
+            var older = await _bak.CreateAsync(drivers);
             var entry = await _bak.CreateAsync(drivers);
 
             Assert.Equal(2, entry.DriverCount);
@@ -35,11 +36,12 @@ namespace DriverPro.Tests
                 Assert.Equal("6.0", second.GetProperty("CurrentVersion").GetString());
             }
             Assert.Equal(entry.Id, (await _bak.GetBackupsAsync()).First().Id);
+            await _bak.DeleteAsync(older.Id);
 
             await _bak.DeleteAsync(entry.Id);
 
             Assert.False(Directory.Exists(entry.BackupPath));
-            Assert.DoesNotContain((await _bak.GetBackupsAsync()), b => b.Id == entry.Id);
+            Assert.DoesNotContain(await _bak.GetBackupsAsync(), b => b.Id == entry.Id);
         }
 
         [Fact]
