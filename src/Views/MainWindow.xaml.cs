@@ -54,8 +54,8 @@ namespace DriverPro.Views
                 Description = "Select DriverPro download folder",
                 SelectedPath = VM.Settings.DownloadPath
             };
-            if (dlg.ShowDialog() != System.Windows.Forms.DialogResult.OK) return;
-            VM.Settings.DownloadPath = dlg.SelectedPath;
+            if (dlg.ShowDialog() == System.Windows.Forms.DialogResult.OK)
+                VM.Settings.DownloadPath = dlg.SelectedPath;
             // AppSettings raises no change notice, so the box is refreshed from the setting by hand.
             DownloadPathBox.GetBindingExpression(System.Windows.Controls.TextBox.TextProperty)?.UpdateTarget();
         }
