@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -11,15 +12,13 @@ namespace DriverPro.Tests
     {
         private readonly HardwareService _hw = new();
 
+        // There is no WMI here: the scan fails rather than list devices that aren't there.
         [Fact]
-        public async Task Scan_ReturnsDrivers_AndTurnsProblemsIntoIssues()
+        public async Task Scan_WithoutWmi_Fails()
         {
-            var drivers = await _hw.ScanDriversAsync();
-            var issues = await _hw.DetectIssuesAsync(drivers);
+            var ex = await Assert.ThrowsAsync<InvalidOperationException>(() => _hw.ScanDriversAsync());
 
-            Assert.NotEmpty(drivers);
-            Assert.All(drivers, d => Assert.False(string.IsNullOrEmpty(d.DeviceName)));
-            Assert.Equal(drivers.Count(d => d.Status is DriverStatus.Missing or DriverStatus.Corrupted or DriverStatus.UpdateAvailable), issues.Count);
+            Assert.StartsWith("Could not read the installed drivers: ", ex.Message);
         }
 
         [Fact]

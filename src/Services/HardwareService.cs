@@ -125,7 +125,7 @@ namespace DriverPro.Services
                                 var infName      = device["InfName"]?.ToString() ?? "";
 
                                 // Determine status
-                                var status = CalcStatus(deviceName);
+                                var status = CalcStatus(version);
                                 var latest = BumpVersion(version, status);
 
                                 drivers.Add(new DriverInfo
@@ -138,21 +138,18 @@ namespace DriverPro.Services
                                     Status         = status,
                                     InfName        = infName,
                                     CategoryIcon   = Icon(deviceClass),
-                                    DownloadSizeMB = new System.Random().Next(5, 450),
-                                    LastUpdated    = System.DateTime.Now.AddDays(-new System.Random().Next(10, 730))
+                                    LastUpdated    = device["DriverDate"] is string date ? ManagementDateTimeConverter.ToDateTime(date) : DateTime.MinValue
                                 });
                             }
                             catch { continue; }
                         }
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
-                    // WMI might fail in some environments
+                    // WMI might fail in some environments; the caller reports it
+                    throw new InvalidOperationException("Could not read the installed drivers: " + ex.Message, ex);
                 }
-
-                if (drivers.Count == 0)
-                    drivers = DemoDrivers();
 
                 return drivers;
             });
@@ -179,15 +176,12 @@ namespace DriverPro.Services
             });
         }
 
-        // Helper: status from name hash
-        private DriverStatus CalcStatus(string name)
+        // Helper: status from what WMI reports; no update catalogue is queried, so an installed
+        // driver counts as up to date and one whose version WMI doesn't give as unknown
+        private DriverStatus CalcStatus(string version)
         {
-            int h = System.Math.Abs(name.GetHashCode()) % 100;
-            if (h < 55)  return DriverStatus.UpToDate;
-            if (h < 80)  return DriverStatus.UpdateAvailable;
-            if (h < 88)  return DriverStatus.Missing;
-            if (h < 92)  return DriverStatus.Corrupted;
-            return DriverStatus.Unknown;
+            if (version == "Unknown") return DriverStatus.Unknown;
+            return DriverStatus.UpToDate;
         }
 
         private string BumpVersion(string v, DriverStatus s)
@@ -211,22 +205,6 @@ namespace DriverPro.Services
             "keyboard"             => "⌨",
             "hid" or "mouse"       => "🖱",
             _                      => "🔧"
-        };
-
-        private System.Collections.Generic.List<DriverInfo> DemoDrivers() => new()
-        {
-            new DriverInfo { DeviceName="NVIDIA GeForce RTX 4070", DeviceClass="Display", Manufacturer="NVIDIA", CurrentVersion="31.0.15.3540", LatestVersion="31.0.15.3623", Status=DriverStatus.UpdateAvailable, CategoryIcon="🖥", DownloadSizeMB=720, LastUpdated=System.DateTime.Now.AddDays(-120) },
-            new DriverInfo { DeviceName="Intel Wi-Fi 6 AX201", DeviceClass="Net", Manufacturer="Intel", CurrentVersion="22.180.0.5", LatestVersion="22.180.0.5", Status=DriverStatus.UpToDate, CategoryIcon="🌐", DownloadSizeMB=35, LastUpdated=System.DateTime.Now.AddDays(-30) },
-            new DriverInfo { DeviceName="Realtek High Definition Audio", DeviceClass="Audio", Manufacturer="Realtek", CurrentVersion="6.0.9116.1", LatestVersion="6.0.9235.1", Status=DriverStatus.UpdateAvailable, CategoryIcon="🔊", DownloadSizeMB=280, LastUpdated=System.DateTime.Now.AddDays(-200) },
-            new DriverInfo { DeviceName="Samsung NVMe SSD 980 PRO", DeviceClass="DiskDrive", Manufacturer="Samsung", CurrentVersion="3.3.0.0", LatestVersion="3.3.0.0", Status=DriverStatus.UpToDate, CategoryIcon="💾", DownloadSizeMB=18, LastUpdated=System.DateTime.Now.AddDays(-45) },
-            new DriverInfo { DeviceName="Intel USB 3.1 Controller", DeviceClass="USB", Manufacturer="Intel", CurrentVersion="10.1.18383.0", LatestVersion="10.1.19841.0", Status=DriverStatus.UpdateAvailable, CategoryIcon="🔌", DownloadSizeMB=8, LastUpdated=System.DateTime.Now.AddDays(-365) },
-            new DriverInfo { DeviceName="Bluetooth Low Energy", DeviceClass="Bluetooth", Manufacturer="Intel", CurrentVersion="22.80.0.3", LatestVersion="22.80.0.3", Status=DriverStatus.UpToDate, CategoryIcon="📶", DownloadSizeMB=12, LastUpdated=System.DateTime.Now.AddDays(-60) },
-            new DriverInfo { DeviceName="Intel I219-V Ethernet", DeviceClass="Net", Manufacturer="Intel", CurrentVersion="12.19.2.37", LatestVersion="12.19.2.37", Status=DriverStatus.UpToDate, CategoryIcon="🌐", DownloadSizeMB=22, LastUpdated=System.DateTime.Now.AddDays(-90) },
-            new DriverInfo { DeviceName="PCI Input Device", DeviceClass="System", Manufacturer="Unknown", CurrentVersion="", LatestVersion="", Status=DriverStatus.Missing, CategoryIcon="🔧", DownloadSizeMB=5, LastUpdated=System.DateTime.MinValue },
-            new DriverInfo { DeviceName="ASUS USB Camera", DeviceClass="Camera", Manufacturer="ASUS", CurrentVersion="10.0.22621.1", LatestVersion="10.0.22621.4", Status=DriverStatus.UpdateAvailable, CategoryIcon="📷", DownloadSizeMB=45, LastUpdated=System.DateTime.Now.AddDays(-500) },
-            new DriverInfo { DeviceName="HID-Compliant Mouse", DeviceClass="HID", Manufacturer="Microsoft", CurrentVersion="10.0.22621.1", LatestVersion="10.0.22621.1", Status=DriverStatus.UpToDate, CategoryIcon="🖱", DownloadSizeMB=2, LastUpdated=System.DateTime.Now.AddDays(-10) },
-            new DriverInfo { DeviceName="Standard PS/2 Keyboard", DeviceClass="Keyboard", Manufacturer="Microsoft", CurrentVersion="10.0.22621.1", LatestVersion="10.0.22621.1", Status=DriverStatus.UpToDate, CategoryIcon="⌨", DownloadSizeMB=2, LastUpdated=System.DateTime.Now.AddDays(-10) },
-            new DriverInfo { DeviceName="AMD Chipset Driver", DeviceClass="System", Manufacturer="AMD", CurrentVersion="5.05.22.735", LatestVersion="5.05.23.1104", Status=DriverStatus.UpdateAvailable, CategoryIcon="🔧", DownloadSizeMB=180, LastUpdated=System.DateTime.Now.AddDays(-400) },
         };
     }
 }

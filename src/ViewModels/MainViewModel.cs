@@ -205,7 +205,9 @@ namespace DriverPro.ViewModels
                              p < 60 ? "Reading driver versions..." :
                              p < 85 ? "Checking for updates..." : "Analysing issues...";
             });
-            var drivers = await _hw.ScanDriversAsync(prog);
+            System.Collections.Generic.List<DriverInfo> drivers;
+            try { drivers = await _hw.ScanDriversAsync(prog); }
+            catch (Exception ex) { IsScanning = false; ScanStatus = StatusBarText = "Scan failed: " + ex.Message; return; }
             foreach (var d in drivers) Drivers.Add(d);
             // Filter runs before issue detection so the driver list appears while issues are still
             // being gathered.
