@@ -27,6 +27,8 @@ namespace DriverPro.Tests
             var entry = await _bak.CreateAsync(drivers);
 
             Assert.Equal(2, entry.DriverCount);
+            // The backup holds only its manifest, well under a megabyte.
+            Assert.Equal(0, entry.SizeMB);
             using (var manifest = JsonDocument.Parse(File.ReadAllText(Path.Combine(entry.BackupPath, "manifest.json"))))
             {
                 var second = manifest.RootElement[1];
@@ -42,6 +44,24 @@ namespace DriverPro.Tests
 
             Assert.False(Directory.Exists(entry.BackupPath));
             Assert.DoesNotContain(await _bak.GetBackupsAsync(), b => b.Id == entry.Id);
+        }
+
+        [Fact]
+        public async Task Create_WithUnreadableIndex_FailsAndKeepsIt()
+        {
+            var index = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "DriverPro", "Backups", "backups.json");
+            var kept = File.Exists(index) ? File.ReadAllText(index) : null;
+            File.WriteAllText(index, "[ { not json");
+            try
+            {
+                await Assert.ThrowsAsync<JsonException>(() => _bak.CreateAsync(new List<DriverInfo>()));
+
+                Assert.Equal("[ { not json", File.ReadAllText(index));
+            }
+            finally
+            {
+                if (kept == null) File.Delete(index); else File.WriteAllText(index, kept);
+            }
         }
 
         [Fact]

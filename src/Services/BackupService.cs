@@ -42,8 +42,7 @@ namespace DriverPro.Services
                 {
                     BackupName  = $"Backup {DateTime.Now:yyyy-MM-dd HH-mm-ss}",
                     CreatedAt   = DateTime.Now,
-                    DriverCount = drivers.Count,
-                    SizeMB      = new Random().Next(50, 500)
+                    DriverCount = drivers.Count
                 };
 
                 var path = Path.Combine(_dir, entry.Id);
@@ -55,9 +54,12 @@ namespace DriverPro.Services
                     drivers.Select(d => new { d.DeviceName, d.DeviceClass, d.Manufacturer, d.CurrentVersion }),
                     new JsonSerializerOptions { WriteIndented = true });
                 await File.WriteAllTextAsync(Path.Combine(path, "manifest.json"), manifestJson);
+                entry.SizeMB = new FileInfo(Path.Combine(path, "manifest.json")).Length / (1024 * 1024);
 
-                // Update index
-                var all = await GetBackupsAsync();
+                // Update index; one that can't be read fails the backup rather than be overwritten
+                var all = File.Exists(_index)
+                    ? JsonSerializer.Deserialize<List<BackupEntry>>(await File.ReadAllTextAsync(_index)) ?? new List<BackupEntry>()
+                    : new List<BackupEntry>();
                 all.Insert(0, entry);
                 await File.WriteAllTextAsync(_index,
                     JsonSerializer.Serialize(all, new JsonSerializerOptions { WriteIndented = true }));
@@ -73,7 +75,8 @@ namespace DriverPro.Services
                 var all = await GetBackupsAsync();
                 var item = all.FirstOrDefault(b => b.Id == id);
                 if (item == null) return;
-                try { Directory.Delete(item.BackupPath, true); } catch { }
+                // A folder that is already gone is no failure; any other keeps the entry in the index
+                try { Directory.Delete(item.BackupPath, true); } catch (DirectoryNotFoundException) { }
                 all.Remove(item);
                 await File.WriteAllTextAsync(_index,
                     JsonSerializer.Serialize(all, new JsonSerializerOptions { WriteIndented = true }));

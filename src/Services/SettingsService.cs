@@ -40,10 +40,10 @@ namespace DriverPro.Services
             catch { Settings = new AppSettings(); }
         }
 
-        public void Save()
+        public bool Save()
         {
-            try { File.WriteAllText(_file, JsonSerializer.Serialize(Settings, new JsonSerializerOptions { WriteIndented = true })); }
-            catch { }
+            try { File.WriteAllText(_file, JsonSerializer.Serialize(Settings, new JsonSerializerOptions { WriteIndented = true })); return true; }
+            catch { return false; }
         }
     }
 }

@@ -261,7 +261,8 @@ namespace DriverPro.ViewModels
             // Keeps the success message visible before the update panel hides.
             await Task.Delay(1500);
             IsUpdating = false;
-            // Statuses changed, so the counts and health score must be re-raised.
+            // Statuses changed, so the filtered list is rebuilt and the counts and health score re-raised.
+            Filter();
             RefreshStats();
             StatusBarText = $"Update complete — {list.Count} drivers updated";
         }
@@ -271,7 +272,9 @@ namespace DriverPro.ViewModels
             if (!NeedsPro("create backups")) return;
             IsBackingUp = true;
             StatusBarText = "Creating backup...";
-            var entry = await _bak.CreateAsync(Drivers.ToList());
+            BackupEntry entry;
+            try { entry = await _bak.CreateAsync(Drivers.ToList()); }
+            catch (Exception ex) { IsBackingUp = false; StatusBarText = "Backup failed: " + ex.Message; return; }
             // Inserted at the front so the newest backup shows first.
             Backups.Insert(0, entry);
             IsBackingUp = false;
@@ -301,12 +304,15 @@ namespace DriverPro.ViewModels
         private async Task DeleteBackupAsync()
         {
             // Deletion is not gated by NeedsPro, unlike create and restore.
-            if (SelectedBackup == null) return;
-            if (MessageBox.Show($"Delete '{SelectedBackup.BackupName}'?", "Confirm Delete",
+            var backup = SelectedBackup;
+            if (backup == null) return;
+            if (MessageBox.Show($"Delete '{backup.BackupName}'?", "Confirm Delete",
                 MessageBoxButton.YesNo, MessageBoxImage.Warning) != MessageBoxResult.Yes) return;
-            await _bak.DeleteAsync(SelectedBackup.Id);
-            // Removes the model entry only after the service call has finished.
-            Backups.Remove(SelectedBackup);
+            try { await _bak.DeleteAsync(backup.Id); }
+            catch (Exception ex) { StatusBarText = "Delete failed: " + ex.Message; return; }
+            // Removes the model entry only after the service call has finished, and the one deleted
+            // even if SelectedBackup changed meanwhile.
+            Backups.Remove(backup);
             SelectedBackup = null;
             StatusBarText = "Backup deleted.";
         }
@@ -340,7 +346,7 @@ namespace DriverPro.ViewModels
             StatusBarText = "License deactivated.";
         }
 
-        private void SaveSettings(object? _) { _set.Save(); StatusBarText = "✓ Settings saved"; }
+        private void SaveSettings(object? _) { StatusBarText = _set.Save() ? "✓ Settings saved" : "Settings could not be saved"; }
 
         /// <summary>
         /// Returns true only for Pro; otherwise it offers to jump to activation and open the shop
