@@ -60,16 +60,16 @@ namespace DriverPro.ViewModels
             foreach (var d in Drivers)
             {
                 // Text match on device name or manufacturer; empty text matches everything.
-                bool ok = (string.IsNullOrEmpty(FilterText) ||
+                bool textMatch = (string.IsNullOrEmpty(FilterText) ||
                     d.DeviceName.Contains(FilterText, StringComparison.OrdinalIgnoreCase) ||
                     d.Manufacturer.Contains(FilterText, StringComparison.OrdinalIgnoreCase));
                 // "Issues" covers both Missing and Corrupted; an unknown status value matches
                 // nothing.
-                bool fok = FilterStatus == "All" ||
+                bool statusMatch = FilterStatus == "All" ||
                     (FilterStatus == "Updates" && d.Status == DriverStatus.UpdateAvailable) ||
                     (FilterStatus == "UpToDate" && d.Status == DriverStatus.UpToDate) ||
                     (FilterStatus == "Issues" && (d.Status == DriverStatus.Missing || d.Status == DriverStatus.Corrupted));
-                if (ok && fok) FilteredDrivers.Add(d);
+                if (textMatch && statusMatch) FilteredDrivers.Add(d);
             }
         }
 
